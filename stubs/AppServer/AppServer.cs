@@ -47,12 +47,13 @@ namespace AppServer
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             pDataOUT = new object[0];
-            if (Primero(pDataIN) == "")
+            string usuarioIN = Primero(pDataIN);
+            if (usuarioIN == "")
             {
                 pStError = "Usuario no informado";
                 return 1;
             }
-            usuario = Primero(pDataIN);
+            usuario = usuarioIN;
             pDataOUT = new object[] { usuario, sesion };
             pStError = "";
             return 0;
@@ -66,12 +67,13 @@ namespace AppServer
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             pDataOUT = new object[0];
-            if (Primero(pDataIN) == "")
+            string sentencia = Primero(pDataIN);
+            if (sentencia == "")
             {
                 pStError = "Sentencia SQL vacia";
                 return 1;
             }
-            pDataOUT = new object[] { empresa, usuario, Primero(pDataIN) };
+            pDataOUT = new object[] { empresa, usuario, sentencia };
             pStError = "";
             return 0;
         }
@@ -106,15 +108,22 @@ namespace AppServer
             return pDataIN.Length;
         }
 
+        /// <summary>
+        /// The provider's records; a provider that was never written has none and is not stored.
+        /// </summary>
         private static List<object> Proveedor(string nombre)
         {
-            if (!registros.ContainsKey(nombre)) registros[nombre] = new List<object>();
-            return registros[nombre];
+            List<object> filas;
+            return registros.TryGetValue(nombre, out filas) ? filas : new List<object>();
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            lock (registros) Proveedor(ProviderName).Add(Delta);
+            lock (registros)
+            {
+                if (!registros.ContainsKey(ProviderName)) registros[ProviderName] = new List<object>();
+                registros[ProviderName].Add(Delta);
+            }
             ErrorCount = 0;
             return null;
         }
