@@ -308,18 +308,18 @@ namespace KNmDifinBD
             }
             catch (CommunicationException ex)
             {
-                // Link failures during login are returned, not thrown: the result is 0, the output
-                // is the number 0, and the exception text goes to p_txtError. Because of this, the
-                // replay in InicializaServer cannot detect a dropped link through the result 1.
+                // Link failures during login are returned, not thrown: the result is 1, as for a
+                // login the server refuses, the output is the number 0, and the exception text
+                // goes to p_txtError, so the replay in InicializaServer raises it.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -542,9 +542,9 @@ namespace KNmDifinBD
 
         /// <summary>
         /// Rebuilds the channel from the last Set_Appserver arguments and replays the last
-        /// ProgramLogin input, so it only works after both have been called once. A server result
-        /// of 1 from the replayed login is raised as a COMException carrying the server's error
-        /// text.
+        /// ProgramLogin input, so it only works after both have been called once. A result of 1
+        /// from the replayed login, a refusal or a dropped link, is raised as a COMException
+        /// carrying its error text.
         /// </summary>
         private void InicializaServer()
         {
@@ -560,12 +560,13 @@ namespace KNmDifinBD
 
         /// <summary>
         /// The endpoint values are kept so that InicializaServer can rebuild the channel later.
-        /// Calling this again replaces the channel without closing the previous one.
+        /// Calling this again aborts the previous channel before it is replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
 
         }
