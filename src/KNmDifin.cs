@@ -74,23 +74,17 @@ namespace KNmDifinBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
-                // A dropped channel is replaced and logged in again, then the update is retried
-                // exactly once. A second failure here is not caught, so it reaches the COM caller
-                // as a raw WCF exception.
+                // A dropped channel is replaced and logged in again, but the update is not sent
+                // again: the server may already have applied it. The same holds on a timeout.
                 InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (result == null) ? System.DBNull.Value : result;
+                throw new COMException(ex.Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
-                // A timeout is handled like a dropped link: reconnect, log in again, retry once.
-                // Other wrappers such as AS_DataRequest instead report the inactivity message on
-                // timeout.
                 InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (result == null) ? System.DBNull.Value : result;
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -510,26 +504,17 @@ namespace KNmDifinBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException ex)
             {
-                // The same input is cast again and the statement is sent once more after the login
-                // is replayed. A statement that reached the server before the link dropped can
-                // therefore run twice.
+                // The login is replayed on a new channel, but the statement is not sent again: it
+                // may already have run on the server before the link dropped or the call timed out.
                 InicializaServer();
-                object[] objValue = (object[])pDataIN;
-                object[] p_dataOUT;
-                int result = com.EjecutarSQL(objValue, out p_dataOUT, out pStError);
-                pDataOUT = p_dataOUT;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                object[] objValue = (object[])pDataIN;
-                object[] p_dataOUT;
-                int result = com.EjecutarSQL(objValue, out p_dataOUT, out pStError);
-                pDataOUT = p_dataOUT;
-                return result;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

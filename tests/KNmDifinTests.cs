@@ -3,6 +3,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
+using System.ServiceModel.Dispatcher;
+using KNmDifinBD.ServiceReference;
 using Xunit;
 
 namespace KNmDifinBD.Tests
@@ -44,6 +48,63 @@ namespace KNmDifinBD.Tests
         {
             host.Close();
             host = AppServer.AppServerWcf.Abrir(puerto);
+        }
+
+        /// <summary>
+        /// Drops the link once, after the server has run the named operation and before its reply
+        /// leaves, and counts how often the server ran it.
+        /// </summary>
+        private class CorteTrasEjecutar : IEndpointBehavior, IDispatchMessageInspector
+        {
+            private readonly string accion;
+            public int Ejecuciones;
+
+            public CorteTrasEjecutar(string operacion)
+            {
+                accion = "http://kactus/IKNmDifinWCF/" + operacion;
+            }
+
+            public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
+            {
+                return request.Headers.Action;
+            }
+
+            public void BeforeSendReply(ref Message reply, object correlationState)
+            {
+                if ((string)correlationState == accion && ++Ejecuciones == 1) OperationContext.Current.Channel.Abort();
+            }
+
+            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+            {
+                endpointDispatcher.DispatchRuntime.MessageInspectors.Add(this);
+            }
+
+            public void AddBindingParameters(ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
+            {
+            }
+
+            public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
+            {
+            }
+
+            public void Validate(ServiceEndpoint endpoint)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Serves the stand-in again on the same port with the link cut after the named operation,
+        /// and points KNmDifin at it.
+        /// </summary>
+        private CorteTrasEjecutar CortaTras(string operacion)
+        {
+            host.Close();
+            CorteTrasEjecutar corte = new CorteTrasEjecutar(operacion);
+            host = new ServiceHost(typeof(AppServer.AppServerWcf), new Uri("net.tcp://127.0.0.1:" + puerto));
+            host.AddServiceEndpoint(typeof(IAppServerWcf), new NetTcpBinding(SecurityMode.None), "KNmDifinWCF").Behaviors.Add(corte);
+            host.Open();
+            servidor.Set_Appserver("localhost:" + puerto, "KNmDifinWCF");
+            return corte;
         }
 
         [Fact]
@@ -114,6 +175,12 @@ namespace KNmDifinBD.Tests
             Assert.Equal(new object[] { "01", "ana", "SELECT 1" }, (object[])salida);
             Assert.Equal(1, servidor.EjecutarSQL(new object[] { "" }, out salida, out error));
             Assert.Equal("Sentencia SQL vacia", error);
+
+            // A statement whose link drops after the server ran it is not sent a second time.
+            CorteTrasEjecutar corte = CortaTras("EjecutarSQL");
+            Login("ana");
+            Assert.Throws<COMException>(() => servidor.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
+            Assert.Equal(1, corte.Ejecuciones);
         }
 
         [Fact]
@@ -144,6 +211,12 @@ namespace KNmDifinBD.Tests
             parametros = "P";
             servidor.AS_Execute(proveedor, "UPDATE", ref parametros, ref dueno);
             Assert.Equal("UPDATE|P", parametros);
+
+            // An update whose link drops after the server applied it is not applied twice.
+            CorteTrasEjecutar corte = CortaTras("AS_ApplyUpdates");
+            Login("ana");
+            Assert.Throws<COMException>(() => servidor.AS_ApplyUpdates(proveedor, "f3", 0, out errores, ref dueno));
+            Assert.Equal(1, corte.Ejecuciones);
         }
 
         [Fact]
