@@ -444,8 +444,7 @@ namespace KNmDifinBD
             try
             {
                 object[] objValue = (object[])pDataIN;
-                int result = com.GenerarRMT(objValue);
-                return result;
+                return com.GenerarRMT(objValue);
             }
             catch (FaultException ex)
             {
@@ -572,7 +571,7 @@ namespace KNmDifinBD
                 }
                 else
                 {
-                    ((System.ServiceModel.ICommunicationObject)((IClientChannel)com)).Close();
+                    ((IClientChannel)com).Close();
                 }
 
             }
