@@ -323,23 +323,23 @@ namespace KNmDifinBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] g_objValue;
+            object[] objValue;
             // A DBNull input is sent as a one-element array holding an empty string. Other values
             // must already be object[].
             if (pDataIN is System.DBNull)
             {
-                g_objValue = new object[1];
-                g_objValue[0] = "";
+                objValue = new object[1];
+                objValue[0] = "";
             }
             else
             {
-                g_objValue = (object[])pDataIN;
+                objValue = (object[])pDataIN;
             }
             try
             {
-                object[] objValue;
-                int result = com.Generic(g_objValue, out objValue);
-                pDataOUT = objValue;
+                object[] objValueR;
+                int result = com.Generic(objValue, out objValueR);
+                pDataOUT = objValueR;
                 return result;
             }
             catch (FaultException ex)
@@ -494,9 +494,9 @@ namespace KNmDifinBD
             try
             {
                 object[] objValue = (object[])pDataIN;
-                object[] p_dataOUT;
-                int result = com.EjecutarSQL(objValue, out p_dataOUT, out pStError);
-                pDataOUT = p_dataOUT;
+                object[] objValueR;
+                int result = com.EjecutarSQL(objValue, out objValueR, out pStError);
+                pDataOUT = objValueR;
                 return result;
             }
             catch (FaultException ex)
