@@ -52,8 +52,8 @@ namespace KNmDifinBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_direccion;
+        private string g_servicio;
 
         /// <summary>
         /// User-facing text sent back when the session is considered expired after a timeout or a
@@ -533,7 +533,7 @@ namespace KNmDifinBD
         private void InicializaServer()
         {
             //creación del objeto de servidor. 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_direccion, g_servicio);
             //invocación del método remoto que carga y devuelva los parámetros necesarios para la ejecución 
             //del objeto AppServer
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -548,8 +548,8 @@ namespace KNmDifinBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_direccion = valueA;
+            g_servicio = valueB;
             if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
 
